@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty component, so attaching it adds no behaviour.
+/// </summary>
+public class AnalyticsController : MonoBehaviour
+{
+    
+}

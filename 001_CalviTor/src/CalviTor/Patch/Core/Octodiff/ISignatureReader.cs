@@ -1,0 +1,7 @@
+namespace CalviTor.Patch.Core.Octodiff
+{
+    internal interface ISignatureReader
+    {
+        Signature ReadSignature();
+    }
+}
