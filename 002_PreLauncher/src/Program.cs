@@ -6,6 +6,15 @@ using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace PreLauncher
 {
+    static class Program
+    {
+        [System.STAThread]
+        static void Main()
+        {
+            Application.Run(new PreLauncher());
+        }
+    }
+
     /// <summary>
     /// Maps the launcher's language name to the one status string this form localizes.
     /// </summary>
