@@ -33,7 +33,7 @@ namespace CalviTor.Patch.Launcher.Scripts
 
             if (LauncherManager.Instance.downloader == ContentDownloader.SmartDownloader)
                 context.Downloader = new SmartDownloader(context);
-            else if (LauncherManager.Instance.downloader == ContentDownloader.CunkedDownloader)
+            else if (LauncherManager.Instance.downloader == ContentDownloader.ChunkedDownloader)
                 context.Downloader = new ChunkedDownloader(context);
             else if (LauncherManager.Instance.downloader == ContentDownloader.BestHttpDownloader)
             {

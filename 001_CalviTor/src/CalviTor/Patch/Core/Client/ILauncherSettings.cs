@@ -1,0 +1,7 @@
+namespace CalviTor.Patch.Core.Client
+{
+    public interface ILauncherSettings
+    {
+        string RootPath { get; set; }
+    }
+}

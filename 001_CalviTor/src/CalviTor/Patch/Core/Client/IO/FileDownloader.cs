@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using CalviTor.Patch.Core.IO;
+
+namespace CalviTor.Patch.Core.Client.IO
+{
+    /// <summary>
+    /// Base of the downloaders. Download and DownloadString block until they are done, so they
+    /// must not run on the main thread.
+    /// </summary>
+    public abstract class FileDownloader
+    {
+        protected readonly IFileSystem FileSystem;
+
+        public IDownloadSpeedMeter DownloadSpeedMeter { get; } = new DownloadSpeedMeter();
+
+        /// <summary>
+        /// Raised after a batch in which every entry succeeded. BestHttpDownloader declares its own
+        /// event of this name, which hides this one, so handlers attached through this type are not
+        /// called on that path.
+        /// </summary>
+        public event EventHandler DownloadComplete;
+
+        protected FileDownloader(IFileSystem fileSystem)
+        {
+            FileSystem = fileSystem;
+        }
+
+        public abstract void Download(List<DownloadEntry> entries, Action<DownloadEntry> onEntryStarted, Action<long> onChunkDownloaded, Action<DownloadEntry> onEntryCompleted);
+
+        public abstract string DownloadString(DownloadEntry entry);
+
+        public abstract void Cancel();
+
+        protected void OnDownloadComplete()
+        {
+            DownloadComplete?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalviTor.Patch.Core
+{
+    public interface ISettings
+    {
+        string ToDebugString();
+    }
+}
