@@ -64,7 +64,7 @@ public static class InfoServer {
     }
     public static void Query(System.Action<string> succeedCallBack, System.Action<string> errorCallBack = null)
     {
-        string query = URL + "/" + GetTag();
+        string query = (Environment.GetEnvironmentVariable("CALVITOR_INFO_URL") ?? URL) + "/" + GetTag();
         Debug.LogFormat("访问信息服: {0}", query);
         HttpGetString(query, succeedCallBack, errorCallBack);
     }

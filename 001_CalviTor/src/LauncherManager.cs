@@ -1036,6 +1036,7 @@ public class LauncherManager : MonoBehaviour
 
     private void AbortDownloads()
     {
+        launcher?.CancelUpdate();
     }
 
     public void BeginFullInstallToPath(string path)
@@ -1308,6 +1309,11 @@ public class LauncherManager : MonoBehaviour
 
     private void CreateTrayIcon()
     {
+        // Otherwise the first WinForms control replaces the main thread's SynchronizationContext,
+        // and awaits on the main thread would no longer come back.
+        WindowsFormsSynchronizationContext.AutoInstall = false;
+        _trayIcon = new NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Text = Application.productName, Visible = true };
+        SetTrayIconMenu();
     }
  
     private void SetTrayIconMenu()
@@ -1352,6 +1358,8 @@ public class LauncherManager : MonoBehaviour
 
     public void VerifyGameFiles()
     {
+        // Hashes every local file of the chosen languages and downloads those that differ.
+        launcher?.Init(true);
     }
 
     public void ShowEpicLoggingInScreen()

@@ -3,7 +3,7 @@
 /// </summary>
 public enum LauncherProgressionRecord
 {
-    OnlyLaunched,
+    NotStarted,
     DownloadStarted,
     DownloadFinished,
     GameLaunchAttempted

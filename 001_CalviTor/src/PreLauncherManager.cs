@@ -947,6 +947,7 @@ public class PreLauncherManager : MonoBehaviour
 
     public void OnDebugBtn_RevealStagingDir()
     {
+        Application.OpenURL(StagingRoot);
     }
 
     public void OnDebugBtn_ClearStagingArea()

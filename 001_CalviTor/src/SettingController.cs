@@ -383,7 +383,7 @@ public class SettingController : MonoBehaviour
         toggleGroup.Initialize(labelKeyList, defaultSelection, index =>
         {
             LauncherManager.Instance.SetAfterLaunchBehaviour((AfterLaunchBehaviour)index);
-        }, interactable: !Application.isPlaying);
+        }, isPreview: !Application.isPlaying);
     }
 
     public void SetCloseButtonBehaviourToggleGroup(SettingToggleGroup toggleGroup)
@@ -396,7 +396,7 @@ public class SettingController : MonoBehaviour
         toggleGroup.Initialize(labelKeyList, defaultSelection, index =>
         {
             LauncherManager.Instance.SetCloseButtonBehaviour((ExitButtonBehaviour)index);
-        }, interactable: !Application.isPlaying);
+        }, isPreview: !Application.isPlaying);
     }
 
     public void SetAutoStartupToggle(Toggle toggle)

@@ -145,6 +145,7 @@ public class SettingsPanel : MonoBehaviour
 
     private void OnButtonValidateGameFiles()
     {
+        LauncherManager.Instance.VerifyGameFiles();
     }
     
     private void OnAdditionalArgumentsChanged(string value)
@@ -159,7 +160,7 @@ public class SettingsPanel : MonoBehaviour
 
     private void OnKeepLauncherOpenToggleChanged(bool value)
     {
-        // Off maps to CloseOrMinimizeLauncher.
-        _selectedPreferences.afterLaunchBehaviour = value ? AfterLaunchBehaviour.KeepLauncherOpen : AfterLaunchBehaviour.CloseOrMinimizeLauncher;
+        // Off maps to close or minimize, whichever the close button is set to (same enum values).
+        _selectedPreferences.afterLaunchBehaviour = value ? AfterLaunchBehaviour.KeepLauncherOpen : (AfterLaunchBehaviour)_selectedPreferences.exitButtonBehaviour;
     }
 }
