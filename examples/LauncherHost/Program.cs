@@ -14,7 +14,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
 
-static class Program
+public static class Program
 {
     static readonly Assembly LauncherScripts = typeof(LauncherManager).Assembly;
     static Transform prefabs;
@@ -22,6 +22,13 @@ static class Program
     static void Main()
     {
         Engine.Initialize();
+        BuildScene().SetActive(true);
+        Environment.Exit(Engine.Run(Console.In));
+    }
+
+    // Builds the scene inactive and wired; activating it runs every Awake, then the Starts.
+    public static GameObject BuildScene()
+    {
         // Prefab assets: never active themselves, only their clones are.
         prefabs = new GameObject("Prefabs").transform;
         prefabs.gameObject.SetActive(false);
@@ -138,8 +145,7 @@ static class Program
         Btn(ps.panel.transform, "buttonClose", ps.OnBtnClose);
         Hover(ps.pathText.gameObject, ps.OnPathTextPointerEnter, ps.OnPathTextPointerExit);
 
-        scene.SetActive(true);
-        Environment.Exit(Engine.Run(Console.In));
+        return scene;
     }
 
     static GameObject Make(string name, Transform parent)
