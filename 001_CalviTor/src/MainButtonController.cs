@@ -84,6 +84,7 @@ public class MainButtonController : MonoBehaviour
 
     public void Init()
     {
+        mainButtonDrawer.Init();
         mainButton.onClick.AddListener(OnMainButtonClick);
         contextButton.onClick.AddListener(() =>
         {

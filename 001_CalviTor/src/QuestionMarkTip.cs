@@ -20,7 +20,7 @@ public class QuestionMarkTip : MonoBehaviour, IPointerEnterHandler, IPointerExit
 
     public void Init(string bubbleKey)
     {
-        bubble.GetComponentInChildren<I2.Loc.Localize>().SetTerm(bubbleKey);
+        bubble.GetComponentInChildren<I2.Loc.Localize>(true).SetTerm(bubbleKey);
         bubble.SetActive(false);
     }
     

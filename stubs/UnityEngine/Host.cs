@@ -28,29 +28,27 @@ namespace UnityEngine
             return output.ToString();
         }
 
-        internal static GameObject Find(string path)
+        // "name" or "Parent/Child" is the first active match; "name#2" the second, as clones share a name.
+        internal static GameObject Find(string path, bool includeInactive = false)
         {
+            int hash = path.LastIndexOf('#'), index = 1;
+            if (hash > 0 && int.TryParse(path.Substring(hash + 1), out index)) path = path.Substring(0, hash);
+            else index = 1;
             var parts = path.Trim('/').Split('/');
+            var found = new List<GameObject>();
             foreach (var root in roots.ToArray())
-            {
-                var found = FindIn(root, parts);
-                if (found != null) return found;
-            }
-            return null;
+                FindIn(root, parts, includeInactive, found);
+            return found.Count >= index && index > 0 ? found[index - 1] : null;
         }
 
-        static GameObject FindIn(GameObject go, string[] parts)
+        static void FindIn(GameObject go, string[] parts, bool includeInactive, List<GameObject> found)
         {
-            if (!go.activeInHierarchy) return null;
+            if (!includeInactive && !go.activeInHierarchy) return;
             var t = go.transform;
             for (int i = parts.Length - 1; i >= 0 && !(t is null) && t.go.name == parts[i]; i--, t = t.parentT)
-                if (i == 0) return go;
+                if (i == 0) found.Add(go);
             foreach (var child in go.transform.children.ToArray())
-            {
-                var found = FindIn(child.go, parts);
-                if (found != null) return found;
-            }
-            return null;
+                FindIn(child.go, parts, includeInactive, found);
         }
 
         static void Command(string line)

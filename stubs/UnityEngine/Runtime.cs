@@ -148,10 +148,28 @@ namespace UnityEngine
             }
         }
 
+        // An asset referenced from data (e.g. a prefab in a ScriptableObject) is written as its name
+        // and resolved to the loaded object of that name, inactive prefab assets included.
+        sealed class AssetReference : JsonConverter
+        {
+            public override bool CanConvert(Type type) =>
+                typeof(GameObject).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type);
+
+            public override object ReadJson(JsonReader reader, Type type, object existing, JsonSerializer serializer)
+            {
+                var go = reader.Value is string name ? Engine.Find(name, true) : null;
+                return go == null ? null : type == typeof(GameObject) ? (object)go : go.components.FirstOrDefault(type.IsInstanceOfType);
+            }
+
+            public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) =>
+                writer.WriteValue(value is Object o && o ? o.name : null);
+        }
+
         internal static readonly JsonSerializerSettings Settings = new JsonSerializerSettings
         {
             ContractResolver = new FieldResolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
+            Converters = { new AssetReference() },
         };
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, Settings);
