@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using CalviTor.Patch.Core.IO;
 
 namespace CalviTor.Patch.Core.Client.IO
@@ -15,11 +16,9 @@ namespace CalviTor.Patch.Core.Client.IO
         public IDownloadSpeedMeter DownloadSpeedMeter { get; } = new DownloadSpeedMeter();
 
         /// <summary>
-        /// Raised after a batch in which every entry succeeded. BestHttpDownloader declares its own
-        /// event of this name, which hides this one, so handlers attached through this type are not
-        /// called on that path.
+        /// Raised after a batch in which every entry succeeded.
         /// </summary>
-        public event EventHandler DownloadComplete;
+        public virtual event EventHandler DownloadComplete;
 
         protected FileDownloader(IFileSystem fileSystem)
         {
@@ -28,7 +27,14 @@ namespace CalviTor.Patch.Core.Client.IO
 
         public abstract void Download(List<DownloadEntry> entries, Action<DownloadEntry> onEntryStarted, Action<long> onChunkDownloaded, Action<DownloadEntry> onEntryCompleted);
 
-        public abstract string DownloadString(DownloadEntry entry);
+        public virtual string DownloadString(DownloadEntry entry)
+        {
+            using (var client = new WebClient())
+            {
+                client.Encoding = System.Text.Encoding.UTF8;
+                return client.DownloadString(DownloaderHelper.UrlEncode(entry.RemoteUrl));
+            }
+        }
 
         public abstract void Cancel();
 

@@ -105,15 +105,6 @@ namespace CalviTor.Patch.Core.Client.Advanced.IO
             File.Move(partFile, entry.DestinationFile);
         }
 
-        public override string DownloadString(DownloadEntry entry)
-        {
-            using (var client = new WebClient())
-            {
-                client.Encoding = System.Text.Encoding.UTF8;
-                return client.DownloadString(DownloaderHelper.UrlEncode(entry.RemoteUrl));
-            }
-        }
-
         /// <summary>
         /// Aborts the running request; the download then fails with a message containing "abort".
         /// </summary>

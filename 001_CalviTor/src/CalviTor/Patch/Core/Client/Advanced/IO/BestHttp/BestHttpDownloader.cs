@@ -16,7 +16,7 @@ namespace CalviTor.Patch.Core.Client.Advanced.IO.BestHttp
         private readonly UpdatingContext _context;
         private BestHttpRequest[] currentRequests;
 
-        public event EventHandler DownloadComplete;
+        public override event EventHandler DownloadComplete;
     
         public BestHttpDownloader(UpdatingContext context) : base(context.FileSystem)
         {

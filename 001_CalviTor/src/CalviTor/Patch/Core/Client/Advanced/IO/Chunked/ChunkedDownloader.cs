@@ -130,15 +130,6 @@ namespace CalviTor.Patch.Core.Client.Advanced.IO.Chunked
             }
         }
 
-        public override string DownloadString(DownloadEntry entry)
-        {
-            using (var client = new WebClient())
-            {
-                client.Encoding = System.Text.Encoding.UTF8;
-                return client.DownloadString(DownloaderHelper.UrlEncode(entry.RemoteUrl));
-            }
-        }
-
         /// <summary>
         /// Workers stop after their current read; Download then throws "Download aborted.".
         /// </summary>
