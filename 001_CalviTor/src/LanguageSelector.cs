@@ -43,7 +43,7 @@ public class LanguageSelector : MonoBehaviour
         for (int j = 0; j < i2LanguageStrings.Count; j++)
         {
             Toggle toggle = Instantiate(toggleTemplate,togglePanel.transform);
-            toggle.GetComponentInChildren<Text>().text = LauncherUtilities.GetI2LanguageStringLocalizedName(i2LanguageStrings[j]);
+            toggle.GetComponentInChildren<Text>(true).text = LauncherUtilities.GetI2LanguageStringLocalizedName(i2LanguageStrings[j]);
             toggle.gameObject.SetActive(true);
             // Setting isOn here fires no listener yet, because the listener is added after this
             // line, so the default is not added twice.
