@@ -812,6 +812,7 @@ public class LauncherManager : MonoBehaviour
                     //nothing
                     break;
                 case AfterLaunchBehaviour.CloseLauncher:
+                    DoNotForceKillGameOnQuitFlag = true;
                     ForceQuitWithoutConfirmation();
                     break;
                 case AfterLaunchBehaviour.MinimizeLauncher:

@@ -120,6 +120,8 @@ namespace CalviTor.Tests
                 var printed = LaunchNow(scene);
 
                 Assert.Equal(behaviour == AfterLaunchBehaviour.CloseLauncher, quitting);
+                // Closing after a launch leaves the game running.
+                Assert.Equal(behaviour == AfterLaunchBehaviour.CloseLauncher, scene.Manager.DoNotForceKillGameOnQuitFlag);
                 Assert.Null(GameObject.Find("MessageBox"));
                 Assert.Equal(behaviour == AfterLaunchBehaviour.MinimizeLauncher, printed.Contains("state=Minimized"));
             }
