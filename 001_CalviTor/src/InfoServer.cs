@@ -86,7 +86,7 @@ public static class InfoServer {
                 EasyMessageBox.Show(ScriptLocalization.Updater.tipFailedToRetrieveUrl, null, null, null, false, null, ScriptLocalization.Updater.textOK, () =>
                 {
                     // 重试
-                    HttpGetString(url, succeedCallBack, errorCallBack, retryCount, timeout);
+                    Task.Run(() => HttpGetString(url, succeedCallBack, errorCallBack, retryCount, timeout));
                 }, null, null, null, null, null, null, null, null, false, null, null, null, null, null,
                 MessageBox.Buttons.Button1, MessageBox.InAnimationTypes.Popup, null, null, MessageBox.OutAnimationTypes.None, null, MessageBox.MessageLayout.Horizontal, MessageBox.MultipleCallBehaviours.ShowNewInstance, MessageBox.DragTypes.TitleOnly, 0); 
                 // The error callback fires when the box is shown, not when the user picks retry,

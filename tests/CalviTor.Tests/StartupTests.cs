@@ -1,3 +1,8 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using I2.Loc;
 using Xunit;
 
 namespace CalviTor.Tests
@@ -13,6 +18,104 @@ namespace CalviTor.Tests
                 Assert.Contains("GET /info/ex-release 200", scene.ServerLog);
                 Assert.Equal("pc", scene.Manager.CurrentInfoServerSettings.currentChannel);
                 Assert.Contains("Text \"ex-release\"", scene.Dump());
+            }
+        }
+
+        [Fact]
+        public void PreferencesAreCreatedAndReloadedWithTheirLanguage()
+        {
+            string saved;
+            using (var scene = new LauncherScene().Start())
+            {
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+                saved = File.ReadAllText(Path.Combine(scene.PersistentPath, "preferences.es3"));
+                Assert.Contains("\"launcherApplicationLanguage\": \"English\"", saved);
+            }
+            try
+            {
+                using (var scene = new LauncherScene())
+                {
+                    File.WriteAllText(Path.Combine(scene.PersistentPath, "preferences.es3"), saved.Replace("English", "Japanese"));
+                    scene.Start();
+                    Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+                    Assert.Equal("Japanese", scene.Manager.CurrentPreferences.launcherApplicationLanguage);
+                    Assert.True(scene.RunUntil(() => scene.Manager.mainButtonController.mainCaptionText.text == "ゲームをインストール"));
+                }
+            }
+            finally
+            {
+                LocalizationManager.CurrentLanguage = "English";
+            }
+        }
+
+        // The serverTag resource, else the default tag (a "-tag:" argument, which beats both, is
+        // read from the process's own command line).
+        [Theory]
+        [InlineData("", "ex-release", "-N")]
+        [InlineData("ex-older", "ex-older", "-S")]
+        [InlineData("ex-missing", "ex-missing", "--")]
+        public void TagComesFromTheResourceOrTheDefaultAndLabelsShowVersionTagAndChannel(string resource, string tag, string channel)
+        {
+            using (var scene = new LauncherScene(resource).Start())
+            {
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+                Assert.Contains($"GET /info/{tag} 200", scene.ServerLog);
+                Assert.Equal(("1.0.0", tag, channel),
+                    (scene.Manager.LauncherVertionText.text, scene.Manager.TagText.text, scene.Manager.ChannelSuffixText.text));
+            }
+        }
+
+        [Theory]
+        [InlineData(" Epic ", "-E")]
+        [InlineData("PC", "-N")]
+        [InlineData("steam", "-S")]
+        [InlineData("beta", "-beta")]
+        [InlineData("", "--")]
+        [InlineData(null, "--")]
+        public void ChannelCodes(string channel, string code)
+        {
+            using (var scene = new LauncherScene())
+            {
+                var manager = scene.Scene.GetComponentInChildren<LauncherManager>(true);
+                manager.CurrentInfoServerSettings = new InfoServerSettings { currentChannel = channel };
+                Assert.Equal(code, manager.GetChannelDisplayCode());
+            }
+        }
+
+        [Fact]
+        public void InfoServerAnswerIsReusedForAMinute()
+        {
+            using (var scene = new LauncherScene().Start())
+            {
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+                Assert.True(scene.RunUntil(() => scene.Manager.preLauncher.updateLauncherButton.interactable));
+                // The launcher version check asked the info server again, within the minute.
+                Assert.Contains("launcher_v1.0.0_full.json", scene.ServerLog);
+                Assert.Single(Regex.Matches(scene.ServerLog, "GET /info/ex-release"));
+
+                typeof(InfoServer).GetField("lastResult", BindingFlags.Static | BindingFlags.NonPublic)
+                    .SetValue(null, Tuple.Create(DateTime.Now.AddMinutes(-1), InfoServerSettings.Instance));
+                scene.Type("click PreLauncherManager/updateLauncherButton");
+
+                Assert.True(scene.RunUntil(() => Regex.Matches(scene.ServerLog, "GET /info/ex-release").Count == 2));
+            }
+        }
+
+        [Fact]
+        public void UnknownTagShowsTheRetryBoxWhoseOkFetchesAgain()
+        {
+            using (var scene = new LauncherScene("nosuch").Start())
+            {
+                Assert.True(scene.RunUntil(() => scene.Dump().Contains("MessageBox")));
+                Assert.Contains("GET /info/nosuch 404", scene.ServerLog);
+                Assert.Null(scene.Manager.CurrentInfoServerSettings);
+
+                File.Copy(Path.Combine(scene.ServerData, "info", "ex-release.json"), Path.Combine(scene.ServerData, "info", "nosuch.json"));
+                scene.Type("click MessageBox/Button1");
+
+                Assert.True(scene.RunUntil(() => scene.Manager.CurrentInfoServerSettings != null));
+                Assert.Equal("pc", scene.Manager.CurrentInfoServerSettings.currentChannel);
+                Assert.Contains("GET /info/nosuch 200", scene.ServerLog);
             }
         }
     }
