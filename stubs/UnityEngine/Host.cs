@@ -108,12 +108,15 @@ namespace UnityEngine
                         }
                     return;
                 case "drag":
-                    var xy = Split(ref rest, 2);
+                    // drag <obj> <x> <y> [<x2> <y2>]: pointer down at (x,y), then dragged to (x2,y2) (or where pressed).
+                    var xy = Split(ref rest, Enumerable.Reverse(rest.Split(' ')).TakeWhile(w => float.TryParse(w, NumberStyles.Float, CultureInfo.InvariantCulture, out _)).Count() >= 4 ? 4 : 2)
+                        .Select(w => float.Parse(w, CultureInfo.InvariantCulture)).ToArray();
                     if ((go = Need(rest)) == null) return;
                     var pointer = new PointerEventData(EventSystem.current);
-                    Input.mousePosition = new Vector3(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture), 0);
+                    Input.mousePosition = new Vector3(xy[0], xy[1], 0);
                     foreach (var c in go.components.ToArray())
                         if (c is Behaviour b && b.isActiveAndEnabled && c is IPointerDownHandler down) down.OnPointerDown(pointer);
+                    Input.mousePosition = new Vector3(xy[xy.Length - 2], xy[xy.Length - 1], 0);
                     foreach (var c in go.components.ToArray())
                         if (c is Behaviour b && b.isActiveAndEnabled && c is IDragHandler drag) drag.OnDrag(pointer);
                     return;
