@@ -225,13 +225,7 @@ namespace CalviTor.Tests
         {
             using (var host = new PatchHost())
             {
-                var context = new UpdatingContext(new LauncherSettings(), new ProgressReporter())
-                {
-                    Logger = new UnityConsoleLogger(),
-                    Serializer = new JsonSerializer()
-                };
-                context.RegisterUpdateStep(new Repairer(context));
-                context.InitializeForIndexOnly();
+                var context = StartIndexOnlyContext();
                 Assert.True(Engine.RunUntil(() => host.State == LauncherStates.WaitingToStartInstall));
 
                 Assert.Equal(Size(host, "Game.exe", "Data/common.txt", "Data/big.bin", "Localization/English/text.txt", "Audio/English/voice.bin"),
@@ -248,13 +242,7 @@ namespace CalviTor.Tests
             using (var host = new PatchHost())
             {
                 host.Manager.CurrentInfoServerSettings.hot_patch_url = host.BaseUrl + "/nothing/";
-                var context = new UpdatingContext(new LauncherSettings(), new ProgressReporter())
-                {
-                    Logger = new UnityConsoleLogger(),
-                    Serializer = new JsonSerializer()
-                };
-                context.RegisterUpdateStep(new Repairer(context));
-                context.InitializeForIndexOnly();
+                var context = StartIndexOnlyContext();
 
                 Assert.True(Engine.RunUntil(() => host.State == LauncherStates.WaitingToStartInstall));
                 Assert.Null(context.CurrentBuildDefinition);
@@ -264,6 +252,19 @@ namespace CalviTor.Tests
         private static long Size(PatchHost host, params string[] files)
         {
             return files.Sum(f => new FileInfo(host.ServerFile("1.0.0", f)).Length);
+        }
+
+        // As LauncherManager builds the install-size context.
+        private static UpdatingContext StartIndexOnlyContext()
+        {
+            var context = new UpdatingContext(new LauncherSettings(), new ProgressReporter())
+            {
+                Logger = new UnityConsoleLogger(),
+                Serializer = new JsonSerializer()
+            };
+            context.RegisterUpdateStep(new Repairer(context));
+            context.InitializeForIndexOnly();
+            return context;
         }
     }
 }
