@@ -100,9 +100,11 @@ namespace I2.Loc
                         TextAsset asset = Resources.Load<TextAsset>("I2Languages");
                         if (asset == null)
                         {
+                            // Not kept, so a later look-up finds the data once it is there.
                             Debug.LogError("I2Languages not found in Resources: no localized texts.");
+                            return LanguageSourceData.FromCsv("");
                         }
-                        _source = LanguageSourceData.FromCsv(asset == null ? "" : asset.text);
+                        _source = LanguageSourceData.FromCsv(asset.text);
                     }
                     return _source;
                 }

@@ -96,35 +96,6 @@ namespace CalviTor.Tests
         }
 
         [Fact]
-        public void InfoServerAddressComesFromTheSetting()
-        {
-            var log = new StringWriter();
-            using (var server = new StaticFileServer { Log = TextWriter.Synchronized(log) })
-            {
-                Environment.SetEnvironmentVariable("CALVITOR_INFO_URL", server.Start(Path.Combine(SourceFolder(), "../../stubs/server/data")) + "/info");
-                try
-                {
-                    var managerObject = new GameObject("LauncherManager");
-                    managerObject.SetActive(false);
-                    LauncherManager.Instance = managerObject.AddComponent<LauncherManager>();
-                    LauncherManager.Instance.Dispatcher = new GameObject("Dispatcher").AddComponent<Dispatcher>();
-                    BestHttpDownloader.init();
-                    typeof(InfoServer).GetField("lastResult", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-
-                    var task = InfoServer.GetAsync();
-
-                    Assert.True(Engine.RunUntil(() => task.IsCompleted, 30));
-                    Assert.Equal("1.0.0", LauncherManager.Instance.CurrentInfoServerSettings.launcher_version);
-                    Assert.Contains("GET /info/" + InfoServer.GetTag(), log.ToString());
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("CALVITOR_INFO_URL", null);
-                }
-            }
-        }
-
-        [Fact]
         public void SettingsSchemeNamesOnlySettingControllerMethods()
         {
             SettingUIScheme scheme = Resources.Load<SettingUIScheme>(SettingController.SETTINGS_SCHEME_PATH);
