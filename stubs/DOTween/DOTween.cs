@@ -275,20 +275,7 @@ namespace DG.Tweening
             });
         }
 
-        public static Tweener DOFade(this Image target, float endValue, float duration)
-        {
-            return new Tweener(duration, () =>
-            {
-                float from = target.color.a;
-                return p =>
-                {
-                    Color c = target.color;
-                    target.color = new Color(c.r, c.g, c.b, Lerp(from, endValue, p));
-                };
-            });
-        }
-
-        public static Tweener DOFade(this Text target, float endValue, float duration)
+        public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return new Tweener(duration, () =>
             {

@@ -12,10 +12,7 @@ namespace CalviTor.Tests
             using (var scene = new LauncherScene().Start())
             {
                 var game = Path.Combine(scene.Folder, "game");
-                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
-                scene.Type("click mainButton");
-                var picker = PathSelector.Instance;
-                Assert.True(scene.RunUntil(() => picker.buttonInstall.interactable));
+                var picker = OpenPicker(scene);
                 Assert.Equal("1.30 MB", picker.requiredSpaceText.text);
                 Assert.EndsWith("B", picker.freeSpaceText.text);
 
@@ -65,10 +62,7 @@ namespace CalviTor.Tests
             using (var scene = new LauncherScene().Start())
             {
                 var game = Path.Combine(scene.Folder, "game");
-                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
-                scene.Type("click mainButton");
-                var picker = PathSelector.Instance;
-                Assert.True(scene.RunUntil(() => picker.buttonInstall.interactable));
+                var picker = OpenPicker(scene);
                 Assert.False(picker.resetPathButton.activeSelf);
 
                 scene.Type("click buttonChangePath");
@@ -215,6 +209,15 @@ namespace CalviTor.Tests
         /// <summary>
         /// A first install into a "game" folder of the scene, ready to launch.
         /// </summary>
+        // A first start waits for a path: the main button opens the picker, ready once the size is known.
+        private static PathSelector OpenPicker(LauncherScene scene)
+        {
+            Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+            scene.Type("click mainButton");
+            Assert.True(scene.RunUntil(() => PathSelector.Instance.buttonInstall.interactable));
+            return PathSelector.Instance;
+        }
+
         internal static string Install(LauncherScene scene)
         {
             var game = Path.Combine(scene.Folder, "game");
