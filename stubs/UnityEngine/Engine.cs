@@ -69,6 +69,11 @@ namespace UnityEngine
             string productName = null, string companyName = null, string version = null)
         {
             mainThread = Thread.CurrentThread;
+            // The scripts block pool threads while their requests complete (on the main thread, and
+            // on Mono's network stack, which itself runs on the pool): keep enough of them ready, or a
+            // machine with few cores starves.
+            ThreadPool.GetMinThreads(out int workers, out int io);
+            ThreadPool.SetMinThreads(Math.Max(workers, 16), Math.Max(io, 16));
             SynchronizationContext.SetSynchronizationContext(new MainThreadContext());
             Application.Configure(dataPath, persistentDataPath, productName, companyName, version);
             clock.Restart();
