@@ -38,6 +38,8 @@ public static class Program
         var root = scene.transform;
 
         var lm = Add<LauncherManager>(root);
+        // The scene's inspector checkbox for the debug window.
+        lm.showExtraDebugInfo = Environment.GetCommandLineArgs().Contains("-showExtraDebugInfo");
         lm.launcher = Add<Launcher>(root);
         lm.Dispatcher = Add<Dispatcher>(root);
         lm.mainButtonController = Add<MainButtonController>(root);
