@@ -21,7 +21,7 @@ namespace CalviTor.Tests
             using (var scene = new LauncherScene("ex-epic"))
             {
                 var player = Path.Combine(scene.Folder, "epic-player");
-                CopyFolder(Path.Combine(LauncherScene.Repo, "examples/LauncherHost/bin/Debug/net48"), player);
+                LauncherScene.CopyFolder(Path.Combine(LauncherScene.Repo, "examples/LauncherHost/bin/Debug/net48"), player);
                 var start = new ProcessStartInfo("mono", "\"" + Path.Combine(player, "CalviTor.exe") + "\" -tag:ex-epic -AUTH_PASSWORD=abc")
                 {
                     UseShellExecute = false,
@@ -121,15 +121,5 @@ namespace CalviTor.Tests
         }
 
         private static int Boxes(LauncherScene scene) => Regex.Matches(scene.Dump(), @"^  MessageBox$", RegexOptions.Multiline).Count;
-
-        private static void CopyFolder(string source, string destination)
-        {
-            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(destination, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-        }
     }
 }

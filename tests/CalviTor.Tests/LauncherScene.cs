@@ -87,7 +87,7 @@ namespace CalviTor.Tests
             }
         }
 
-        private static void CopyFolder(string source, string destination, Func<string, string> editJson)
+        internal static void CopyFolder(string source, string destination, Func<string, string> editJson = null)
         {
             foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
             {

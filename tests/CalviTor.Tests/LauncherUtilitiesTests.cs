@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using CalviTor.Patch.Core.Client.Advanced.IO.BestHttp;
 using PBEXLauncher.Common;
@@ -21,7 +20,7 @@ namespace CalviTor.Tests
         public LauncherUtilitiesTests()
         {
             Engine.Reset();
-            Engine.Initialize(Path.Combine(SourceFolder(), "../../001_CalviTor"), Path.Combine(_folder, "persistent"));
+            Engine.Initialize(Path.Combine(LauncherScene.Repo, "001_CalviTor"), Path.Combine(_folder, "persistent"));
         }
 
         public void Dispose()
@@ -186,7 +185,5 @@ namespace CalviTor.Tests
             go.transform.SetParent(parent);
             return go;
         }
-
-        private static string SourceFolder([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using CalviTor.Patch.Launcher.Scripts;
 using Scripts;
 using StandInServer;
@@ -30,7 +29,7 @@ namespace CalviTor.Tests
             Folder = Path.Combine(Path.GetTempPath(), "patch-tests-" + Guid.NewGuid().ToString("N"));
             ServerFolder = Path.Combine(Folder, "server");
             GameFolder = Path.Combine(Folder, "game");
-            CopyFolder(Path.Combine(SourceFolder(), "../../stubs/server/data/patch"), Path.Combine(ServerFolder, "patch"));
+            LauncherScene.CopyFolder(Path.Combine(LauncherScene.Repo, "stubs/server/data/patch"), Path.Combine(ServerFolder, "patch"));
 
             Engine.Reset();
             Engine.Initialize(Path.Combine(Folder, "data"), Path.Combine(Folder, "persistent"));
@@ -122,17 +121,5 @@ namespace CalviTor.Tests
                 throw new TimeoutException("The update did not end in time.");
             }
         }
-
-        private static void CopyFolder(string source, string destination)
-        {
-            foreach (var file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(destination, file.Substring(source.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-        }
-
-        private static string SourceFolder([CallerFilePath] string path = "") => Path.GetDirectoryName(path);
     }
 }
