@@ -60,6 +60,6 @@ public class AppsFlyerReporter
         Debug.Log("AppsFlyer Event:" + eventKey);
 
         eventKey.ToLower();
-        afm.LogEvent(eventKey, null, null);
+        afm?.LogEvent(eventKey, null, null);
     }
 }

@@ -35,6 +35,26 @@ namespace CalviTor.Tests
             }
         }
 
+        // ex-older is on the steam channel, for which no attribution module is made.
+        [Fact]
+        public void OnAChannelWithoutAttributionThePickerClosesAndTheGameStarts()
+        {
+            using (var scene = new LauncherScene("ex-older").Start())
+            {
+                var game = Path.Combine(scene.Folder, "game");
+                var picker = OpenPicker(scene);
+                scene.Type("click buttonChangePath");
+                scene.Type("type FolderDialog " + game);
+                Assert.True(scene.RunUntil(() => picker.buttonInstall.interactable));
+                scene.Type("click buttonInstall");
+                Assert.True(scene.RunUntil(() => !picker.panel.activeSelf));
+
+                Assert.True(scene.RunUntil(() => scene.Manager.mainButtonController.mainCaptionText.text == "Start Game"));
+                scene.Type("click mainButton");
+                Assert.True(scene.RunUntil(() => File.Exists(Path.Combine(game, "game_args.txt"))));
+            }
+        }
+
         [Fact]
         public void InstallStaysOffWhileTheBuildIsLargerThanTheFreeSpace()
         {
