@@ -36,8 +36,8 @@ public static class InfoServer {
                 return tcs.Task;
             }
         } 
-        // The download blocks, so it runs off the main thread; the task completes from that thread
-        // or from the dispatcher on failure.
+        // The download blocks, so it runs off the main thread; the task completes from that thread,
+        // or from a retry's once the message box's OK brings the settings.
         Task.Run(() =>
         { 
                 Query((result) =>
@@ -89,9 +89,6 @@ public static class InfoServer {
                     Task.Run(() => HttpGetString(url, succeedCallBack, errorCallBack, retryCount, timeout));
                 }, null, null, null, null, null, null, null, null, false, null, null, null, null, null,
                 MessageBox.Buttons.Button1, MessageBox.InAnimationTypes.Popup, null, null, MessageBox.OutAnimationTypes.None, null, MessageBox.MessageLayout.Horizontal, MessageBox.MultipleCallBehaviours.ShowNewInstance, MessageBox.DragTypes.TitleOnly, 0); 
-                // The error callback fires when the box is shown, not when the user picks retry,
-                // so the awaiting task fails even while a retry is pending.
-                errorCallBack?.Invoke(err); 
             });
         }
     }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using I2.Loc;
+using UnityEngine;
 using Xunit;
 
 namespace CalviTor.Tests
@@ -109,11 +110,16 @@ namespace CalviTor.Tests
                 Assert.True(scene.RunUntil(() => scene.Dump().Contains("MessageBox")));
                 Assert.Contains("GET /info/nosuch 404", scene.ServerLog);
                 Assert.Null(scene.Manager.CurrentInfoServerSettings);
+                // Still unknown: the box comes again.
+                scene.Type("click MessageBox/Button1");
+                Assert.True(scene.RunUntil(() => GameObject.Find("MessageBox") == null));
+                Assert.True(scene.RunUntil(() => GameObject.Find("MessageBox") != null));
 
                 File.Copy(Path.Combine(scene.ServerData, "info", "ex-release.json"), Path.Combine(scene.ServerData, "info", "nosuch.json"));
                 scene.Type("click MessageBox/Button1");
 
-                Assert.True(scene.RunUntil(() => scene.Manager.CurrentInfoServerSettings != null));
+                // The start goes on as after a first-time answer.
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
                 Assert.Equal("pc", scene.Manager.CurrentInfoServerSettings.currentChannel);
                 Assert.Contains("GET /info/nosuch 200", scene.ServerLog);
             }
