@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using IngameDebugConsole;
 using UnityEngine;
@@ -142,6 +143,26 @@ namespace CalviTor.Tests
         }
 
         [Fact]
+        public void SecretModeShowsThePatchLogAndTheWholeBuildsProgress()
+        {
+            using (var scene = new LauncherScene("ex-release").Start())
+            {
+                var game = InstallTests.Install(scene);
+                Pause(scene);
+                Click(scene, "secretButton", 6);
+                Assert.Equal("(1.30 MB/1.30 MB)", RepairCommonFile(scene, game));
+                Assert.True(scene.RunUntil(() => scene.Manager.tempMsg.text.StartsWith("[Patch] ===> [Game updating] process COMPLETED! <===")));
+
+                Pause(scene);
+                Click(scene, "secretButton", 6);
+                Assert.Equal("(32.00 B/32.00 B)", RepairCommonFile(scene, game));
+                Assert.True(scene.RunUntil(() => scene.Manager.tempMsg.text == "更新完毕，为启动游戏做必要的准备"));
+                Pause(scene);
+                Assert.Equal("更新完毕，为启动游戏做必要的准备", scene.Manager.tempMsg.text);
+            }
+        }
+
+        [Fact]
         public void DebugWindowShowsTheStateAndItsButtonsResetTheRecords()
         {
             using (var scene = new LauncherScene("ex-release"))
@@ -195,6 +216,21 @@ namespace CalviTor.Tests
                     Environment.CurrentDirectory = saved;
                 }
             }
+        }
+
+        /// <summary>
+        /// Verifies the game files with Data/common.txt (32 bytes) missing; returns the size progress
+        /// the main button was given.
+        /// </summary>
+        private static string RepairCommonFile(LauncherScene scene, string game)
+        {
+            var common = Path.Combine(game, "Data/common.txt");
+            File.Delete(common);
+            scene.Type("click contextButton");
+            scene.Type("select mainContextDropdown 1");
+            Assert.True(scene.RunUntil(() => File.Exists(common) && scene.State == LauncherStates.WaitingToLaunchGame));
+            return (string) typeof(MainButtonController).GetField("_infoFileSizeProgress", BindingFlags.Instance | BindingFlags.NonPublic)
+                .GetValue(scene.Manager.mainButtonController);
         }
 
         private static int Boxes(LauncherScene scene) => Regex.Matches(scene.Dump(), @"^  MessageBox$", RegexOptions.Multiline).Count;

@@ -13,16 +13,17 @@ namespace CalviTor.Patch.Utilities
         private readonly IETACalculator _eta = new ETACalculator();
         private long _downloaded;
         private long _total;
+        private long _build;
 
         /// <summary>
-        /// 0..1 of the bytes of the current download.
+        /// 0..1 of the bytes counted (see Counts).
         /// </summary>
         public float Progress
         {
             get
             {
-                var total = Interlocked.Read(ref _total);
-                return total > 0 ? Math.Min(1f, Math.Max(0f, (float) Interlocked.Read(ref _downloaded) / total)) : 0f;
+                Counts(out var done, out var total);
+                return total > 0 ? Math.Min(1f, Math.Max(0f, (float) done / total)) : 0f;
             }
         }
 
@@ -31,10 +32,12 @@ namespace CalviTor.Patch.Utilities
             LauncherManager.Instance.Dispatcher.Invoke(() => LauncherManager.Instance.ReportState(state));
         }
 
-        public void BeginDownload(long totalBytes)
+        /// <param name="buildBytes">All files of the build's chosen languages, valid ones included.</param>
+        public void BeginDownload(long totalBytes, long buildBytes)
         {
             Interlocked.Exchange(ref _downloaded, 0);
             Interlocked.Exchange(ref _total, totalBytes);
+            Interlocked.Exchange(ref _build, buildBytes);
             LauncherManager.Instance.Dispatcher.Invoke(_eta.Reset);
         }
 
@@ -53,12 +56,30 @@ namespace CalviTor.Patch.Utilities
         {
             var progress = Progress;
             _eta.Update(progress);
+            Counts(out var done, out var total);
             button.SetDownloadingProgress(progress, "(" +
-                LauncherUtilities.GetFileSizeStringWithSuffix(Interlocked.Read(ref _downloaded), 2) + "/" +
-                LauncherUtilities.GetFileSizeStringWithSuffix(Interlocked.Read(ref _total), 2) + ")");
+                LauncherUtilities.GetFileSizeStringWithSuffix(done, 2) + "/" +
+                LauncherUtilities.GetFileSizeStringWithSuffix(total, 2) + ")");
             button.SetRemainTime(_eta.ETAIsAvailable
                 ? FormatTime(_eta.ETR)
                 : I2.Loc.ScriptLocalization.Updater.textCalculatingRemainingTime);
+        }
+
+        /// <summary>
+        /// This download's bytes (Flexible), or with UseTotalProgress (secret mode) the whole
+        /// build's, where the files that were already valid count as done.
+        /// </summary>
+        private void Counts(out long done, out long total)
+        {
+            done = Interlocked.Read(ref _downloaded);
+            total = Interlocked.Read(ref _total);
+            var manager = LauncherManager.Instance;
+            if (manager != null && manager.RefreshProgressMode == LauncherProgressDisplayMode.UseTotalProgress)
+            {
+                var build = Interlocked.Read(ref _build);
+                done += build - total;
+                total = build;
+            }
         }
 
         private static string FormatTime(TimeSpan time)

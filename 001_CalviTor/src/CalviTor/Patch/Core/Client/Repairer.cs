@@ -70,7 +70,7 @@ namespace CalviTor.Patch.Core.Client
             }
 
             _context.ThrowIfCancelled();
-            reporter.BeginDownload(ProgressRangeAmount());
+            reporter.BeginDownload(ProgressRangeAmount(), definition.GetEntrySubset().Sum(f => f.Size));
             reporter.ReportState(LauncherStates.DownloadingFiles);
             _context.Downloader.Download(toDownload, null, reporter.AddDownloaded, null);
             _context.ThrowIfCancelled();
