@@ -37,7 +37,8 @@ public static class InfoServer {
             }
         } 
         // The download blocks, so it runs off the main thread; the task completes from that thread,
-        // or from a retry's once the message box's OK brings the settings.
+        // or from a retry's once the message box's OK brings the settings. A failed try only shows
+        // the box, so no error callback ends the task.
         Task.Run(() =>
         { 
                 Query((result) =>
@@ -52,11 +53,6 @@ public static class InfoServer {
                         LauncherManager.Instance.CurrentInfoServerSettings = lastResult.Item2;
                     } 
                     tcs.TrySetResult(lastResult.Item2);
-                }, (error) =>
-                {
-                    // TrySet is used because retries from the message box can call back again
-                    // after the task has already ended.
-                    tcs.TrySetException(new Exception(error));
                 }); 
 
         });  
@@ -89,6 +85,8 @@ public static class InfoServer {
                     Task.Run(() => HttpGetString(url, succeedCallBack, errorCallBack, retryCount, timeout));
                 }, null, null, null, null, null, null, null, null, false, null, null, null, null, null,
                 MessageBox.Buttons.Button1, MessageBox.InAnimationTypes.Popup, null, null, MessageBox.OutAnimationTypes.None, null, MessageBox.MessageLayout.Horizontal, MessageBox.MultipleCallBehaviours.ShowNewInstance, MessageBox.DragTypes.TitleOnly, 0); 
+                // The error callback fires when the box is shown, not when the user picks retry.
+                errorCallBack?.Invoke(err); 
             });
         }
     }
