@@ -90,8 +90,8 @@ public class EpicService : MonoBehaviour
             else
             {
                 UnityEngine.Debug.LogError("token 过期");
-                // While isLoginSuccess stays true this goes straight back to the refresh branch,
-                // and the stored expiry does not change here.
+                // An expired refresh token signs in again with the exchange code.
+                isLoginSuccess = false;
                 LoginEpicData();
             }
  
@@ -119,9 +119,9 @@ public class EpicService : MonoBehaviour
 
             EOSManager.Instance.AuthLinkExternalAccountWithContinuanceToken(loginCallbackInfo.ContinuanceToken, LinkAccountFlags.NoFlags, (linkAccountCallbackInfo) =>
             {
-                // The original login info is passed on, so a failed link still goes on with
-                // InvalidUser and nothing happens.
-                StartConnectLoginWithLoginCallbackInfo(loginCallbackInfo);
+                // The link's own result goes on, so a linked account signs in and a failed link
+                // is reported.
+                StartConnectLoginWithLoginCallbackInfo(new LoginCallbackInfo { ResultCode = linkAccountCallbackInfo.ResultCode, LocalUserId = linkAccountCallbackInfo.LocalUserId });
             });
             return;
         }
@@ -133,7 +133,7 @@ public class EpicService : MonoBehaviour
 
     private void StartConnectLoginWithLoginCallbackInfo(LoginCallbackInfo loginCallbackInfo)
     { 
-        // Failures that reach here are ignored; no state change is reported.
+        // Failures that reach here are reported as a failed sign-in.
         if (loginCallbackInfo.ResultCode == Result.Success)
         {
             isLoginSuccess = true;
@@ -150,6 +150,10 @@ public class EpicService : MonoBehaviour
                 LoginEpicData();
             }  
         } 
+        else
+        {
+            LauncherManager.Instance.OnEpicLoginStateChanged(EpicLoginStates.LogInFailed);
+        }
     }
 
     // 判断refreshExpiresAt是否过期

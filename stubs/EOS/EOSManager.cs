@@ -74,7 +74,7 @@ namespace PlayEveryWare.EpicOnlineServices
         public void AuthLinkExternalAccountWithContinuanceToken(ContinuanceToken token, LinkAccountFlags linkAccountFlags, OnLinkAccountCallback onLink)
         {
             Debug.Log("EOSManager.AuthLinkExternalAccountWithContinuanceToken " + linkAccountFlags + ": no account service here, nothing linked");
-            onLink(new LinkAccountCallbackInfo());
+            onLink(new LinkAccountCallbackInfo { ResultCode = Result.InvalidUser });
         }
 
         private static string Derive(string purpose, string exchangeCode)

@@ -66,6 +66,8 @@ namespace Epic.OnlineServices.Auth
 
     public struct LinkAccountCallbackInfo
     {
+        public Result ResultCode;
+        public EpicAccountId LocalUserId;
     }
 
     public delegate void OnLoginCallback(LoginCallbackInfo data);

@@ -1,9 +1,13 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Epic.OnlineServices;
+using Epic.OnlineServices.Auth;
+using PlayEveryWare.EpicOnlineServices;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -117,6 +121,27 @@ namespace CalviTor.Tests
                 Assert.Equal(0, Boxes(scene));
                 Assert.True(scene.RunUntil(() => Boxes(scene) == 1, 10));
                 Assert.Contains("Epic sign-in failed", scene.Dump());
+            }
+        }
+
+        [Fact]
+        public void AnExpiredRefreshTokenSignsInAgainAndAFailedAccountLinkIsReported()
+        {
+            using (var scene = new LauncherScene("ex-epic").Start())
+            {
+                Assert.True(scene.RunUntil(() => scene.Manager.EpicLoginState == EpicLoginStates.LogInFailed));
+                // A sign-in that succeeded, whose refresh token has since expired.
+                EOSManager.Instance.StartLoginWithLoginTypeAndToken(LoginCredentialType.ExchangeCode, null, "abc", EpicService.Instance.StartLoginWithLoginTypeAndTokenCallback);
+                typeof(EOSManager).GetField("_token", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .SetValue(EOSManager.Instance, new Token { RefreshToken = "old", RefreshExpiresAt = "2000-01-01T00:00:00.000Z" });
+                scene.Manager.OnEpicLoginStateChanged(EpicLoginStates.NotStarted);
+                EpicService.Instance.LoginEpicData();
+                // The exchange code is tried again; this process's command line has none.
+                Assert.True(scene.RunUntil(() => scene.Manager.EpicLoginState == EpicLoginStates.LogInFailed, 5));
+
+                scene.Manager.OnEpicLoginStateChanged(EpicLoginStates.NotStarted);
+                EpicService.Instance.StartLoginWithLoginTypeAndTokenCallback(new LoginCallbackInfo { ResultCode = Result.InvalidUser });
+                Assert.Equal(EpicLoginStates.LogInFailed, scene.Manager.EpicLoginState);
             }
         }
 
