@@ -199,7 +199,7 @@ public class PreLauncherManager : MonoBehaviour
 
         Debug.Log("All done");
         // _localVersion is assigned inside an action queued through Dispatch. It only holds a
-        // value once Update has run that action on the main thread.
+        // value once Update has run that action on the main thread; its task waits for that.
         var localVersion = new Version(_localVersion);
         var remoteVersion = new Version(_remoteVersionEntry.version);
         var cachedVersion = new Version(_cachedVersion);
@@ -465,7 +465,7 @@ public class PreLauncherManager : MonoBehaviour
         if (_remoteVersionEntry == null)
         {
             Debug.LogError("Failed to get launcher version from URL: \"" + VersionIndexUrl +
-                           "\" Error: Cannot find version " + LauncherManager.Instance.CurrentInfoServerSettings.launcher_version + " in version index, using 0.0.0 as remote version");
+                           "\" Error: Cannot find version " + LauncherManager.Instance.CurrentInfoServerSettings?.launcher_version + " in version index, using 0.0.0 as remote version");
             _remoteVersionEntry = new VersionEntry() { version = "0.0.0" };
         }
 
@@ -480,14 +480,16 @@ public class PreLauncherManager : MonoBehaviour
     {
         Debug.Log("Checking local launcher version...");
 
+        var localVersionRead = new TaskCompletionSource<bool>();
         Dispatch(
             () =>
             {
                 _localVersion = LauncherManager.Instance.LocalLauncherVersion;
                 localVersionText.text = _localVersion;
                 Debug.Log("Local ver: " + _localVersion);
+                localVersionRead.SetResult(true);
             });
-        await Task.Delay(100);
+        await localVersionRead.Task;
     }
 
     /// <summary>
@@ -612,8 +614,7 @@ public class PreLauncherManager : MonoBehaviour
         // GetCommandLineArgs includes the executable path as its first element.
         foreach (var commandLineArg in Environment.GetCommandLineArgs())
         {
-            stringBuilder.Append(commandLineArg);
-            stringBuilder.Append(" ");
+            stringBuilder.Append($"\"{commandLineArg}\" ");
         }
 
         var args = stringBuilder.ToString();
@@ -636,7 +637,18 @@ public class PreLauncherManager : MonoBehaviour
             return;
         }
         // Create and start the process
-        Process.Start(startInfo);
+        try
+        {
+            Process.Start(startInfo);
+        }
+        catch (Exception ex)
+        {
+            // Declining the elevation prompt throws here; the launcher stays open and can try again.
+            Debug.LogError("Could not launch prelauncher, error: " + ex.Message);
+            _prelauncherLaunched = false;
+            quittingUI.SetActive(false);
+            return;
+        }
         Debug.Log("Launched prelauncher, quitting launcher...");
     }
 
@@ -650,9 +662,10 @@ public class PreLauncherManager : MonoBehaviour
         _currentDownloadProgress = 1;
         _isDownloading = false;
         var downloadedArchivePath = Path.Combine(CacheRootPath, _remoteVersionEntry.fileName);
-        // On a failed hash check the file is removed and the button goes back to Download, so the
-        // user can try again. The cache info file is not written in that case.
-        if (!IsDownloadedArchiveValid(downloadedArchivePath))
+        // On a failed or cancelled download, or a failed hash check, the file is removed and the
+        // button goes back to Download, so the user can try again. The cache info file is not
+        // written in that case.
+        if (e.Error != null || e.Cancelled || !IsDownloadedArchiveValid(downloadedArchivePath))
         {
             Debug.LogError("Downloaded archive hash does not match version metadata, deleting downloaded file");
             try

@@ -2,7 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -100,6 +102,17 @@ namespace CalviTor.Tests
                 Assert.Equal("Restart", Updater(scene).updateButtonText.text);
                 Assert.Equal(archive, File.ReadAllBytes(Path.Combine(Cache, "CalviTor_v1.0.1.7z")));
                 Assert.Contains("\"version\": \"1.0.1\"", File.ReadAllText(Path.Combine(Cache, "cached_version.info")));
+
+                // A PreLauncher that does not start (as when the elevation prompt is declined)
+                // leaves the launcher open, and Restart tries again.
+                var preLauncher = Path.Combine(Path.GetDirectoryName(scene.DataPath), "PreLauncher", "PreLauncher.exe");
+                Directory.CreateDirectory(Path.GetDirectoryName(preLauncher));
+                File.WriteAllText(preLauncher, "#!/bin/sh\ntouch \"$0.started\"\n");
+                scene.Type("click VersionUpdaterControl/updateButton");
+                Assert.False(scene.Manager.preLauncher.quittingUI.activeSelf);
+                Process.Start("chmod", $"+x \"{preLauncher}\"").WaitForExit();
+                scene.Type("click VersionUpdaterControl/updateButton");
+                Assert.True(scene.RunUntil(() => File.Exists(Path.Combine(PreLauncherManager.StagingRoot, "PreLauncher", "PreLauncher.exe.started")), 10));
             }
         }
 
@@ -151,6 +164,19 @@ namespace CalviTor.Tests
         }
 
         [Fact]
+        public void SlowFramesWhileTheVersionsAreLookedUpStillGoOnToTheInstall()
+        {
+            using (var scene = new LauncherScene().Start())
+            {
+                var tasks = typeof(PreLauncherManager).GetField("getVersionTasks", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True(scene.RunUntil(() => tasks.GetValue(scene.Manager.preLauncher) != null));
+                // No frame runs while the three lookups end.
+                Thread.Sleep(1000);
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+            }
+        }
+
+        [Fact]
         public void UnreachableLauncherServerCountsAsVersionNotFound()
         {
             using (var scene = new LauncherScene("ex-major"))
@@ -164,12 +190,18 @@ namespace CalviTor.Tests
             }
         }
 
-        [Fact]
-        public void DownloadedArchiveWithAnotherHashIsDeletedAndOfferedAgain()
+        // An archive with another hash, or one that failed to download while no hash is checked.
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void DownloadedArchiveWithAnotherHashOrAFailedDownloadIsDeletedAndOfferedAgain(bool validate)
         {
             using (var scene = new LauncherScene("ex-build"))
             {
                 Publish(scene, "1.0.1", hash: new string('0', 64));
+                if (!validate)
+                    File.Delete(Path.Combine(scene.ServerData, "launcher", "CalviTor_v1.0.1.7z"));
+                scene.Scene.GetComponentInChildren<PreLauncherManager>(true).validateCachedArchiveHash = validate;
                 scene.Start();
                 Assert.True(HintIs(scene, "A new launcher version is available. Press Download to get it."));
 
