@@ -23,10 +23,10 @@ public static class InfoServer {
         // Read into a local once so a background success replacing lastResult cannot make the age
         // check and the returned value disagree.
         Tuple<DateTime, InfoServerSettings> cached = lastResult;
-        if(lastResult != null)
+        if(cached != null)
         {
             //缓存时间内
-            if (DateTime.Now.Subtract(lastResult.Item1) < TimeSpan.FromMinutes(1))
+            if (DateTime.Now.Subtract(cached.Item1) < TimeSpan.FromMinutes(1))
             {
                 if(LauncherManager.Instance != null)
                 {
@@ -38,7 +38,8 @@ public static class InfoServer {
         } 
         // The download blocks, so it runs off the main thread; the task completes from that thread,
         // or from a retry's once the message box's OK brings the settings. A failed try only shows
-        // the box, so no error callback ends the task.
+        // the box, so no error callback ends the task; it fails only when the box cannot be shown
+        // (no launcher manager).
         Task.Run(() =>
         { 
                 Query((result) =>
@@ -55,7 +56,7 @@ public static class InfoServer {
                     tcs.TrySetResult(lastResult.Item2);
                 }); 
 
-        });  
+        }).ContinueWith(t => tcs.TrySetException(t.Exception.InnerException), TaskContinuationOptions.OnlyOnFaulted);  
         return tcs.Task;
     }
     public static void Query(System.Action<string> succeedCallBack, System.Action<string> errorCallBack = null)

@@ -236,11 +236,10 @@ public class LauncherManager : MonoBehaviour
 
     private void OnRemoteUrlConfirmed()
     {
-        Debug.Log("Launcher Root: " + CurrentInfoServerSettings.launcher_root_url);
-        Debug.Log("Launcher Version: " + CurrentInfoServerSettings.launcher_version);
+        Debug.Log("Launcher Root: " + CurrentInfoServerSettings?.launcher_root_url);
+        Debug.Log("Launcher Version: " + CurrentInfoServerSettings?.launcher_version);
 
-        // The ?. operators guard only this line. The two logs above already dereference
-        // CurrentInfoServerSettings.
+        // Without settings (the info server gave none) the ?. operators let the setup below go on.
         ReportEvent(new TagRetrievedEvent(_currentTag, LocalLauncherVersion, CurrentInfoServerSettings?.pc_version, CurrentInfoServerSettings?.currentChannel));
 
         preLauncher.Init();
@@ -298,6 +297,8 @@ public class LauncherManager : MonoBehaviour
         }
     }
     
+    private IntPtr _windowHandle;
+
     public void SetLauncherAppLanguage(string i2Language)
     {
         I2.Loc.LocalizationManager.CurrentLanguage = i2Language;
@@ -307,9 +308,11 @@ public class LauncherManager : MonoBehaviour
         //Set Window Title Bar
         try
         {
-            // The window is found by its product-name title. After SetWindowText changes the
-            // title, a later lookup by product name may no longer find it.
-            IntPtr windowHandle = FindWindow(null, Application.productName);
+            // The window is found by its product-name title once. SetWindowText changes that
+            // title, so later changes use the handle found then.
+            if (_windowHandle == IntPtr.Zero)
+                _windowHandle = FindWindow(null, Application.productName);
+            IntPtr windowHandle = _windowHandle;
             if (windowHandle != IntPtr.Zero)
             {
                 SetWindowText(windowHandle, I2.Loc.ScriptLocalization.Updater.localizedGameName + " v" + LocalLauncherVersion);
@@ -794,7 +797,7 @@ public class LauncherManager : MonoBehaviour
         // counted.
         GameLaunchCount++;
         ReportEvent(new LaunchGameEvent(LocalLauncherVersion,
-            CurrentInfoServerSettings.pc_version ?? "NullInfoServer",
+            CurrentInfoServerSettings?.pc_version ?? "NullInfoServer",
             _currentTag,
             Time.realtimeSinceStartup.ToString("F2")));
         ReportState(LauncherStates.LaunchingGame);
@@ -1281,6 +1284,7 @@ public class LauncherManager : MonoBehaviour
                     //remove
                     runKey?.DeleteValue("Phantom Blade EX Launcher", false);
                 }
+                runKey?.Close();
             }
 
             SavePreferences();

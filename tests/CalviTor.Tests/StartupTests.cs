@@ -124,5 +124,28 @@ namespace CalviTor.Tests
                 Assert.Contains("GET /info/nosuch 200", scene.ServerLog);
             }
         }
+
+        [Fact]
+        public void AnInfoAnswerWithoutSettingsStillStartsAndAFailedFetchWithoutTheManagerEnds()
+        {
+            using (var scene = new LauncherScene("empty"))
+            {
+                File.WriteAllText(Path.Combine(scene.ServerData, "info", "empty.json"), "");
+                scene.Start();
+                Assert.True(scene.RunUntilState(LauncherStates.WaitingToStartInstall));
+                Assert.True(scene.RunUntil(() => scene.Manager.preLauncher.updateLauncherHintText.text == "Launcher版本号获取失败"));
+                Assert.Null(scene.Manager.CurrentInfoServerSettings);
+
+                // No launcher manager, so no retry box: the fetch fails instead of never ending.
+                var manager = LauncherManager.Instance;
+                LauncherManager.Instance = null;
+                typeof(InfoServer).GetField("lastResult", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+                typeof(InfoServer).GetField("Tag", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, "nosuch");
+                // Called by reflection: the scripts' Task comes from a facade this project can't name.
+                var fetch = (IAsyncResult)typeof(InfoServer).GetMethod("GetAsync").Invoke(null, null);
+                Assert.True(fetch.AsyncWaitHandle.WaitOne(10000));
+                LauncherManager.Instance = manager;
+            }
+        }
     }
 }
