@@ -45,7 +45,8 @@ namespace PreLauncher {
             var args = Environment.GetCommandLineArgs();
             StringBuilder sb = new StringBuilder();
             this._passedThroughArgs = new List<string>();
-            for (int i = 0; i < args.Length; i++) {
+            // Element 0 is this executable's own path, which is not forwarded.
+            for (int i = 1; i < args.Length; i++) {
                 sb.AppendLine(args[i]);
                 if (args[i].Contains("-pid:")) {
                     _argLauncherPid = args[i].Replace("-pid:", "");

@@ -108,9 +108,8 @@ namespace PreLauncher.Tests
                 Thread.Sleep(100);
             }
             Thread.Sleep(500);
-            // The form's own path (the first command-line arg) matches no switch, so it is
-            // forwarded too.
-            Assert.Equal(new[] { ExePath, "extra", "arg with space", "---" }, File.ReadAllLines(_argsFile));
+            // The form's own path (the first command-line arg) is not forwarded.
+            Assert.Equal(new[] { "extra", "arg with space", "---" }, File.ReadAllLines(_argsFile));
         }
 
         [Fact]
