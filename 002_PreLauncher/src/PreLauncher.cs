@@ -118,9 +118,9 @@ namespace PreLauncher {
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread every 100 ms. Once the extraction thread has ended, it
-        /// finishes the update exactly once, because the state and the timer are switched off
-        /// first.
+        /// Runs on a thread-pool thread every 100 ms. Once the extraction thread has ended without
+        /// a failure, it finishes the update exactly once, because the state and the timer are
+        /// switched off first.
         /// </summary>
         private void OnProgressTimerEvent(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -159,8 +159,8 @@ namespace PreLauncher {
                     var process = new Process();
                     process.StartInfo = info;
                     process.Start();
-                    // Exits even if extraction failed; the failure was only reported by the
-                    // message box on the worker thread.
+                    // Reached only after a successful extraction; a failed one switched the state
+                    // off before its message box.
                     Application.Exit();
                 }
                 else
@@ -377,8 +377,10 @@ namespace PreLauncher {
                 SevenZipExtractor.doDecompress7zip(this._argArchivePath, this._argLauncherRootPath, this._fileProgressArray, true, true, null, null);
             } catch (Exception ex) {
                 Console.WriteLine(ex);
-                // Shown from the worker thread, which blocks it, so completion is not detected
-                // until the box is closed.
+                // The state and the timer are switched off first, so the cache is kept and the
+                // launcher is not started; the form stays open, as for a missing archive.
+                this._decompressionState = DecompressionState.Idle;
+                this._progressTimer.Enabled = false;
                 MessageBox.Show("Failed to update. message: " + ex.Message);
             }
         }

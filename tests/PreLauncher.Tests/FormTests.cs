@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Xunit;
 
@@ -81,6 +82,21 @@ namespace PreLauncher.Tests
             Thread.Sleep(2000);
         }
 
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(string name);
+        [DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, ulong keysym);
+        [DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, ulong delay);
+
+        /// <summary>Presses Return on the X display, which closes the message box that has the focus.</summary>
+        static void PressReturn()
+        {
+            var display = XOpenDisplay(null);
+            var key = XKeysymToKeycode(display, 0xff0d);
+            XTestFakeKeyEvent(display, key, true, 0);
+            XTestFakeKeyEvent(display, key, false, 0);
+            XCloseDisplay(display);
+        }
+
         void AssertNothingUpdated()
         {
             Assert.Equal("launcher 1.0\n", File.ReadAllText(Path.Combine(_root, "Launcher.txt")));
@@ -124,6 +140,23 @@ namespace PreLauncher.Tests
             Assert.False(form.HasExited);
             lock (_output)
                 Assert.DoesNotContain("Archive exists", string.Join("\n", _output));
+            AssertNothingUpdated();
+            Assert.True(File.Exists(_archive));
+        }
+
+        [Fact]
+        public void CorruptArchive_ShowsMessage_AndNeitherClearsCacheNorRestartsLauncher()
+        {
+            File.WriteAllText(_archive, "not a 7z archive");
+            var form = StartPreLauncher("-isUnityEditor:false", "-launcherRoot:" + _root,
+                "-launcherExeName:launcher", "-archivePath:" + _archive);
+
+            WaitForLine("Exception");
+            PressReturn();
+            Thread.Sleep(2000);
+
+            // The form stays open after the message box, as it does for a missing archive.
+            Assert.False(form.HasExited);
             AssertNothingUpdated();
             Assert.True(File.Exists(_archive));
         }
