@@ -166,9 +166,9 @@ namespace PreLauncher {
                 else
                 {
                     // Progress is the extractor's byte count against a maximum of the archive's
-                    // size in bytes.
+                    // size, both in KiB so that archives past 2 GB fit an int.
                     if (this.InvokeRequired)
-                        this.BeginInvoke(new Action(delegate { this.progressBar1.Value = (int)SevenZipExtractor.getBytesRead(); }));
+                        this.BeginInvoke(new Action(delegate { this.progressBar1.Value = (int)(SevenZipExtractor.getBytesRead() / 1024); }));
                 }
             }
         }
@@ -352,7 +352,7 @@ namespace PreLauncher {
             FileInfo file = new FileInfo(_argArchivePath);
             this._archiveSize = (ulong)file.Length;
 
-            progressBar1.Maximum = (int)_archiveSize;
+            progressBar1.Maximum = (int)(_archiveSize / 1024);
 
             _decompressionState = DecompressionState.Started;
             // Extraction runs on its own thread so the UI and the progress timer keep running; the
