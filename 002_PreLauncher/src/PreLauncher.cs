@@ -175,17 +175,12 @@ namespace PreLauncher {
 
         /// <summary>
         /// Cancels the extractor before aborting the thread so native extraction stops too. With no
-        /// extraction thread, the timers are left undisposed.
+        /// extraction thread, the timers are stopped and disposed all the same.
         /// </summary>
         private void PreLauncher_Closed(object sender, EventArgs e)
         {
 
-            if (th == null)
-            {
-                return;
-            }
-
-            if (th.IsAlive)
+            if (th != null && th.IsAlive)
             {
                 SevenZipExtractor.sevenZcancel();
                 th.Abort();
