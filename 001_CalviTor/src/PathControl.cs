@@ -28,10 +28,12 @@ public class PathControl : MonoBehaviour
             buttonChange.onClick.AddListener(() => {
                 StandaloneFileBrowser.OpenFolderPanelAsync("Select Folder", LauncherManager.Instance.CurrentPreferences.rootPath, false, (string[] paths) => {
                     // A cancelled dialog returns no paths and leaves the preference unchanged.
-                    // Only the first selection is used, and pathText is not updated here.
+                    // Only the first selection is used; it is shown with its reset button.
                     if (paths.Length != 0)
                     {
                         LauncherManager.Instance.CurrentPreferences.rootPath = paths[0];
+                        pathText.text = paths[0];
+                        RefreshButtons();
                     }
                     else
                     {

@@ -78,12 +78,12 @@ public class SettingsPanel : MonoBehaviour
 
             LauncherUtilities.SetLanguageDropdown(gameLanguageDropdown, gameLanguageList, preferences.gameLanguage, l =>
             {
-                // Compared with the language at Show time; only a choice accepted in the box is
+                // Compared with the working copy's language; only a choice accepted in the box is
                 // stored.
-                if (l != preferences.gameLanguage)
+                if (l != _selectedPreferences.gameLanguage)
                 {
-                    // Cancel puts the dropdown back on the Show-time language without firing the
-                    // handler; FindIndex gives -1 if that language is not in the list.
+                    // Cancel puts the dropdown back on the working copy's language without firing
+                    // the handler; FindIndex gives -1 if that language is not in the list.
                     EasyMessageBox.Show(
                         "Change game language may require to download additional files. Continue?", null, null, null, false, null,
                         "Confirm",
@@ -93,14 +93,14 @@ public class SettingsPanel : MonoBehaviour
                         },
                         null,
                         "Cancel",
-                        () => gameLanguageDropdown.SetValueWithoutNotify(gameLanguageList.FindIndex(x => x == preferences.gameLanguage)));
+                        () => gameLanguageDropdown.SetValueWithoutNotify(gameLanguageList.FindIndex(x => x == _selectedPreferences.gameLanguage)));
                 }
             });
 
             List<string> audioLanguageList = LauncherUtilities.GetAudioLanguageList();
 
             LauncherUtilities.SetLanguageDropdown(audioLanguageDropdown, audioLanguageList, preferences.audioLanguage, l => {
-                if (l != preferences.audioLanguage)
+                if (l != _selectedPreferences.audioLanguage)
                 {
                     EasyMessageBox.Show(
                         "Change audio language may require to download additional files. Continue?", null, null, null, false, null,
@@ -111,7 +111,7 @@ public class SettingsPanel : MonoBehaviour
                         },
                         null,
                         "Cancel",
-                        () => audioLanguageDropdown.SetValueWithoutNotify(audioLanguageList.FindIndex(x => x == preferences.audioLanguage)));
+                        () => audioLanguageDropdown.SetValueWithoutNotify(audioLanguageList.FindIndex(x => x == _selectedPreferences.audioLanguage)));
                 }
             });
 

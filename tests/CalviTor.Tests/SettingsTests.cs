@@ -34,6 +34,11 @@ namespace CalviTor.Tests
                 scene.Type("type inputField -windowed -fps 30");
                 Assert.Contains("ButtonItem(Clone) | Button interactable=true", scene.Dump());
                 Assert.Contains("RootPathControl(Clone)", scene.Dump());
+                var games = Path.Combine(scene.Folder, "games");
+                scene.Type("click RootPathControl(Clone)/buttonChange");
+                scene.Type("type FolderDialog " + games);
+                Assert.True(scene.RunUntil(() => scene.Dump().Contains("pathText | Text \"" + games + "\""), 5));
+                Assert.Contains("buttonReset | Button", scene.Dump());
 
                 Tab(scene, 3);
                 Assert.Contains("valueText | Text \"1.0.0\"", scene.Dump());
@@ -79,7 +84,18 @@ namespace CalviTor.Tests
                     scene.Type("select launcherApplicationLanguageDropdown 3");
                     Assert.Contains("mainCaptionText | Text \"ゲームをインストール\"", scene.Dump());
 
+                    // Each change is asked against the working copy: a cancel goes back to the
+                    // accepted Korean, and the Show-time language can be chosen again.
                     scene.Type("select gameLanguageDropdown 4");
+                    Answer(scene, "Button1");
+                    scene.Type("select gameLanguageDropdown 3");
+                    Answer(scene, "Button2");
+                    Assert.Contains("gameLanguageDropdown | Dropdown value=4", scene.Dump());
+                    scene.Type("select gameLanguageDropdown 0");
+                    Answer(scene, "Button1");
+                    scene.Type("select audioLanguageDropdown 2");
+                    Answer(scene, "Button1");
+                    scene.Type("select audioLanguageDropdown 0");
                     Answer(scene, "Button1");
                     scene.Type("type additionalArgumentsInputField -dx12");
                     scene.Type("click keepLauncherOpenToggle");
@@ -87,7 +103,7 @@ namespace CalviTor.Tests
 
                     LauncherPreferences saved = ES3.Load<LauncherPreferences>(PreferencesKey, PreferencesFile);
                     Assert.Equal("Japanese", saved.launcherApplicationLanguage);
-                    Assert.Equal("Korean", saved.gameLanguage);
+                    Assert.Equal(("English", "English"), (saved.gameLanguage, saved.audioLanguage));
                     Assert.Equal("-dx12", saved.additionalArguments);
                     Assert.Equal(AfterLaunchBehaviour.KeepLauncherOpen, saved.afterLaunchBehaviour);
                 }
