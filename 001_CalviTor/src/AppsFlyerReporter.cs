@@ -59,7 +59,7 @@ public class AppsFlyerReporter
     {
         Debug.Log("AppsFlyer Event:" + eventKey);
 
-        eventKey.ToLower();
+        eventKey = eventKey.ToLower();
         afm?.LogEvent(eventKey, null, null);
     }
 }

@@ -76,6 +76,9 @@ public class GameProcessManager
     
     private static void OnGameExited(object sender, EventArgs e)
     {
+        // A killed game's late Exited leaves the newer game that now runs alone.
+        if (_gameProcess != null && _gameProcess != sender)
+            return;
         if (_gameProcess != null)
         {
             UnityEngine.Debug.Log("Exit Code: " + _gameProcess.ExitCode.ToString());

@@ -306,7 +306,7 @@ public class MainButtonController : MonoBehaviour
                 break;
             case LauncherStates.WaitingToStartUpdate:
                 EnableMainButton();
-                EnableMainButton();
+                EnableContextButton();
                 CloseRim();
                 SetCircularDisplayContent(CircularDisplayContent.IconUpdate);
                 SetMainButtonTextLayout(MainButtonTextLayout.MainCaption);

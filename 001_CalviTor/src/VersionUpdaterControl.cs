@@ -47,6 +47,7 @@ public class VersionUpdaterControl : MonoBehaviour
         if (!string.IsNullOrWhiteSpace(label))
         {
             // The label is a localization term, not display text.
+            labelText.gameObject.SetActive(true);
             labelText.gameObject.GetComponent<Localize>().SetTerm(label);
         }
         else

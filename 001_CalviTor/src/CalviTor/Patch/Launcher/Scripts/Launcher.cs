@@ -10,6 +10,7 @@ using CalviTor.Patch.Launcher.Scripts.Utilities;
 using SolteVo.UI;
 using PlayEveryWare.EpicOnlineServices;
 using System;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 
@@ -193,10 +194,10 @@ namespace CalviTor.Patch.Launcher.Scripts
 
             try
             {
-                // The launcher's own command line is passed to the restarted process. The first
-                // element of GetCommandLineArgs is the current program's path, so that is passed
-                // along too.
-                var arguments = string.Join(" ", Environment.GetCommandLineArgs());
+                // The launcher's own command line is passed to the restarted process, each argument
+                // quoted. The first element of GetCommandLineArgs is the current program's path,
+                // which is left out.
+                var arguments = string.Join(" ", Environment.GetCommandLineArgs().Skip(1).Select(a => "\"" + a + "\""));
                 ApplicationStarter.StartApplication(executable, arguments);
                 // This is set only after StartApplication returns, so a failed start goes to the
                 // catch block and the launcher keeps running. Setting it before Quit stops the
