@@ -610,9 +610,9 @@ public class PreLauncherManager : MonoBehaviour
         stringBuilder.Append("-launcherExeName:" + LauncherExeName + " ");
         stringBuilder.Append($"-archivePath:\"{Path.Combine(CacheRootPath, _remoteVersionEntry.fileName)}\" ");
         stringBuilder.Append($"-lang:\"{LauncherManager.Instance.CurrentPreferences.launcherApplicationLanguage}\" ");
-        // The launcher's own command line is forwarded after the named arguments.
-        // GetCommandLineArgs includes the executable path as its first element.
-        foreach (var commandLineArg in Environment.GetCommandLineArgs())
+        // The launcher's own command line is forwarded after the named arguments, each quoted.
+        // GetCommandLineArgs includes the executable path as its first element, which is left out.
+        foreach (var commandLineArg in Environment.GetCommandLineArgs().Skip(1))
         {
             stringBuilder.Append($"\"{commandLineArg}\" ");
         }

@@ -77,8 +77,8 @@ namespace CalviTor.Tests
                     "-pid:" + Process.GetCurrentProcess().Id, "-isUnityEditor:False", "-launcherRoot:" + player,
                     "-launcherExeName:CalviTor.exe", "-archivePath:" + Path.Combine(Cache, "CalviTor_v2.0.0.7z"), "-lang:English",
                 }, lines.Take(6));
-                // Then the launcher's own command line, as it was given.
-                Assert.Equal(string.Join(" ", Environment.GetCommandLineArgs()), string.Join(" ", lines.Skip(6)));
+                // Then the launcher's own arguments, as they were given, without its own path.
+                Assert.Equal(Environment.GetCommandLineArgs().Skip(1), lines.Skip(6));
                 Assert.True(scene.Manager.preLauncher.quittingUI.activeSelf);
                 // A Major update never lets the launcher go on to the install.
                 Assert.Equal(LauncherStates.FetchingRemoteConfig, scene.State);
