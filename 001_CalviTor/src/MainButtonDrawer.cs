@@ -152,7 +152,8 @@ public class MainButtonDrawer : MonoBehaviour
 			}
 		}
 		tex.Apply();
-		// A new Sprite is created on every draw.
+		// A new Sprite is created on every draw; the one it replaces is destroyed.
+		Destroy(graphic.sprite);
 		graphic.sprite = Sprite.Create(tex, new Rect(0.0f, 0.0f, textureWidth, textureHeight), Vector2.zero, 100.0f);
 	}
 

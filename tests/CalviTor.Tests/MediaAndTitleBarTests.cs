@@ -153,13 +153,16 @@ namespace CalviTor.Tests
             {
                 Answered(scene);
                 MainButtonDrawer drawer = scene.Manager.mainButtonController.mainButtonDrawer;
-                int small = ClearPixels(drawer.graphic.sprite);
+                Sprite drawn = drawer.graphic.sprite;
+                int small = ClearPixels(drawn);
                 Assert.Equal(0.9f, drawer.circularBgGroup.transform.localScale.x, 3);
 
                 scene.Type("enter mainButton");
                 Assert.True(scene.RunUntil(() => ClearPixels(drawer.graphic.sprite) > small + 20 && drawer.circularBgGroup.transform.localScale.x == 1, 3));
                 scene.Type("exit mainButton");
                 Assert.True(scene.RunUntil(() => ClearPixels(drawer.graphic.sprite) == small, 5));
+                // Each drawing destroys the sprite it replaces.
+                Assert.True(drawn == null);
             }
         }
 
