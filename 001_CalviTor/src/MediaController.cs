@@ -368,6 +368,9 @@ public class MediaController : MonoBehaviour
 
 			}
 		}
+		else {
+			slideHolders.Find(x => x.State == SlideHolderState.Showing).sprite = slideSourceImages[_randomIndexList[_indexPointer]];
+		}
 	}
 
 	// Update is called once per frame

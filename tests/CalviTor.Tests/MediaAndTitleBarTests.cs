@@ -43,6 +43,24 @@ namespace CalviTor.Tests
         }
 
         [Fact]
+        public void SlidesAdvanceWithoutTheTransitionAnimation()
+        {
+            using (var scene = new LauncherScene())
+            {
+                var media = scene.Scene.GetComponentInChildren<MediaController>(true);
+                media.slideInterval = 1;
+                media.useSlideTransitionAnimation = false;
+                scene.Start();
+                Answered(scene);
+                SlideHolder first = media.slideHolders[0];
+                Sprite shown = first.sprite;
+
+                Assert.True(scene.RunUntil(() => first.sprite != shown, 2));
+                Assert.True(first.gameObject.activeSelf);
+            }
+        }
+
+        [Fact]
         public void RemoteVideoPlaysMutedOverTheSlidesAndTheTogglesSwitchVideoAndSound()
         {
             using (var scene = new LauncherScene().Start())
