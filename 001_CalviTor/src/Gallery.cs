@@ -171,6 +171,7 @@ public class Gallery : MonoBehaviour
 
                 break;
             case PhotoChangeMode.Random:
+                _lastSelectedIndex = currentIndex;
                 if (_randomIndexList == null)
                 {
                     _randomIndexList = new List<int>();
@@ -188,8 +189,8 @@ public class Gallery : MonoBehaviour
                         _randomIndexList.Insert(UnityEngine.Random.Range(0, _randomIndexList.Count + 1), i);
                     }
 
-                    // 如果乱序列表中的第一个是上次选中的，把它移到后面的随机位置，防止重复播放
-                    if (_lastSelectedIndex == _randomIndexList[0])
+                    // 如果乱序列表中的第一个是上次选中的，且后面还有位置，把它移到后面的随机位置，防止重复播放
+                    if (_lastSelectedIndex == _randomIndexList[0] && _randomIndexList.Count > 1)
                     {
                         _randomIndexList.RemoveAt(0);
                         // Reinserting at position 1 or later keeps the previous photo out of the
@@ -202,7 +203,6 @@ public class Gallery : MonoBehaviour
                     _indexPointer++;
                 }
 
-                _lastSelectedIndex = currentIndex;
                 currentIndex = _randomIndexList[_indexPointer];
                 break;
             default:

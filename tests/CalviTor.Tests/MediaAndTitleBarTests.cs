@@ -108,6 +108,34 @@ namespace CalviTor.Tests
         }
 
         [Fact]
+        public void RandomGalleryNeverBringsOnTheShownPhotoAndRepeatsALoneOne()
+        {
+            foreach (int count in new[] { 3, 1 })
+                using (var scene = new LauncherScene())
+                {
+                    var gallery = scene.Scene.GetComponentInChildren<Gallery>(true);
+                    gallery.photoChangeMode = Gallery.PhotoChangeMode.Random;
+                    List<GameObject> photos = gallery.photoList;
+                    photos.RemoveRange(count, 3 - count);
+                    scene.Start();
+                    Answered(scene);
+
+                    // Every count-th fade-out start reshuffles: a new round begins on another photo than the
+                    // shown one, and a lone photo's rounds bring it on again.
+                    for (int i = 0; i < 20 * count; i++)
+                    {
+                        GameObject shown = photos.Single(p => p.activeSelf);
+                        AnimationEvent(shown, "TriggerNoticeFadeBegin");
+                        if (count > 1)
+                        {
+                            AnimationEvent(shown, "TriggerNoticeFadeOutComplete");
+                            Assert.NotSame(shown, photos.Single(p => p.activeSelf));
+                        }
+                    }
+                }
+        }
+
+        [Fact]
         public void HoveringAQrButtonShowsAQrCodeOfItsUrlAfterTheDelay()
         {
             using (var scene = new LauncherScene().Start())
