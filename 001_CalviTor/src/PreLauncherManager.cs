@@ -585,7 +585,8 @@ public class PreLauncherManager : MonoBehaviour
 
     /// <summary>
     /// This hands off to the updater. The _prelauncherLaunched flag makes sure it runs at most once
-    /// per session, even when the button and a Major cached update both reach it.
+    /// per session, even when the button and a Major cached update both reach it; a start that
+    /// fails clears it again.
     /// </summary>
     void LaunchPreLauncher()
     {
