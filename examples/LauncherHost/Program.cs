@@ -178,7 +178,7 @@ public static class Program
 
     // Fills a component's unset object fields (public or [SerializeField]) with placeholder children
     // named after the fields; a "panel" is made first and holds the others. Prefabs, lists and arrays
-    // are set by Main.
+    // are set by BuildScene.
     static void Fill(Component c, int depth)
     {
         var fields = new List<FieldInfo>();

@@ -16,7 +16,7 @@ namespace CalviTor.Tests
 {
     public class EpicTests
     {
-        // ---- issue 8, job 9: the Epic channel ----
+        // ---- the Epic channel ----
 
         [Fact]
         public void ExchangeCodeOnTheCommandLineSignsInAndTheGameGetsTheRefreshToken()

@@ -226,9 +226,6 @@ namespace CalviTor.Tests
             }
         }
 
-        /// <summary>
-        /// A first install into a "game" folder of the scene, ready to launch.
-        /// </summary>
         // A first start waits for a path: the main button opens the picker, ready once the size is known.
         private static PathSelector OpenPicker(LauncherScene scene)
         {
@@ -238,6 +235,9 @@ namespace CalviTor.Tests
             return PathSelector.Instance;
         }
 
+        /// <summary>
+        /// A first install into a "game" folder of the scene, ready to launch.
+        /// </summary>
         internal static string Install(LauncherScene scene)
         {
             var game = Path.Combine(scene.Folder, "game");

@@ -10,7 +10,7 @@ namespace CalviTor.Tests
 {
     public class QuitAndDebugTests
     {
-        // ---- issue 8, job 8: quit ----
+        // ---- quit ----
 
         [Fact]
         public void QuitAsksForConfirmationAndReportsTheStartAndTheQuit()
@@ -72,7 +72,7 @@ namespace CalviTor.Tests
             }
         }
 
-        // ---- issue 8, job 10: debug ----
+        // ---- debug ----
 
         [Fact]
         public void ConsoleCommandsRunWhenTheTagAllowsTheConsole()
