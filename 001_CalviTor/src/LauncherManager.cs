@@ -312,10 +312,9 @@ public class LauncherManager : MonoBehaviour
             // title, so later changes use the handle found then.
             if (_windowHandle == IntPtr.Zero)
                 _windowHandle = FindWindow(null, Application.productName);
-            IntPtr windowHandle = _windowHandle;
-            if (windowHandle != IntPtr.Zero)
+            if (_windowHandle != IntPtr.Zero)
             {
-                SetWindowText(windowHandle, I2.Loc.ScriptLocalization.Updater.localizedGameName + " v" + LocalLauncherVersion);
+                SetWindowText(_windowHandle, I2.Loc.ScriptLocalization.Updater.localizedGameName + " v" + LocalLauncherVersion);
             }
         }
         catch (Exception _)
@@ -358,7 +357,7 @@ public class LauncherManager : MonoBehaviour
 
         if (statusMessageQueue.Count > 0)
         {
-            var quequedMessage = statusMessageQueue.Dequeue();
+            statusMessageQueue.Dequeue();
         }
 
         if (debugMessageGroup.activeSelf != showExtraDebugInfo)

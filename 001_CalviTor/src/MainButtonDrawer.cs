@@ -125,8 +125,8 @@ public class MainButtonDrawer : MonoBehaviour
 			{
 				// The center uses the height on both axes, so the circle sits half a height from
 				// the left edge rather than in the middle of the texture.
-				Vector2 center = new Vector2((float)0.5f * textureHeight, (float)0.5f * textureHeight);
-				Vector2 pixelPos = new Vector2((float)i, (float)j);
+				Vector2 center = new Vector2(0.5f * textureHeight, 0.5f * textureHeight);
+				Vector2 pixelPos = new Vector2(i, j);
 				float dist = Vector2.Distance(center, pixelPos);
 				if (dist < radius)
 				{

@@ -88,8 +88,7 @@ namespace CalviTor.Patch.Launcher.Scripts
 
         protected override void OverrideSettings(ILauncherSettings settings)
         {
-            var path = string.Empty;
-            path         = LauncherManager.Instance.CurrentRootPath;
+            var path = LauncherManager.Instance.CurrentRootPath;
             // The root path is sanitized before the settings store it.
             settings.RootPath = FilesManager.SanitizePath(path);
         }
