@@ -184,7 +184,7 @@ public static class InfoServer {
         {
             return false;
         }
-        System.Boolean b = true;
+        System.Boolean success = true;
         try
         {
             System.String dir = Path.GetDirectoryName(fullpath);
@@ -202,8 +202,8 @@ public static class InfoServer {
         catch (System.Exception e)
         {
             Debug.LogError("WriteFile append Exception:" + e.ToString());
-            b = false;
+            success = false;
         }
-        return b;
+        return success;
     }
 }

@@ -400,15 +400,15 @@ public class PreLauncherManager : MonoBehaviour
         {
 	        if (useTagControlledVersioning)
 	        {
-                var newTag = await InfoServer.GetAsync();
+                var infoServerSettings = await InfoServer.GetAsync();
 
                 // In tag mode the info server names the version, and its metadata comes either
                 // from a per-version JSON file or from the shared index.
                 if (getVersionMetadataFromSeparateJson)
                 {
-                    Debug.Log("Checking remote launcher version from URL: \"" + new Uri(RemoteRootUrl).Append(GetVersionEntryJsonFileName(newTag.launcher_version)) + "\"...");
+                    Debug.Log("Checking remote launcher version from URL: \"" + new Uri(RemoteRootUrl).Append(GetVersionEntryJsonFileName(infoServerSettings.launcher_version)) + "\"...");
                     using HttpClient httpClient = new HttpClient();
-                    var url = new Uri(RemoteRootUrl).Append(GetVersionEntryJsonFileName(newTag.launcher_version));
+                    var url = new Uri(RemoteRootUrl).Append(GetVersionEntryJsonFileName(infoServerSettings.launcher_version));
                     _remoteVersionEntry = JsonUtility.FromJson<VersionEntry>(await httpClient.GetStringAsync(url));
                 }
                 else
@@ -419,7 +419,7 @@ public class PreLauncherManager : MonoBehaviour
                         JsonUtility.FromJson<VersionIndex>(await httpClient.GetStringAsync(VersionIndexUrl));
                     // GetVersion may return null when the tag names a version the index lacks. The
                     // null check at the end of the method replaces that result with "0.0.0".
-                    _remoteVersionEntry = versionIndex.GetVersion(newTag.launcher_version);
+                    _remoteVersionEntry = versionIndex.GetVersion(infoServerSettings.launcher_version);
         
                     if (_remoteVersionEntry == null)
                     {
@@ -576,10 +576,10 @@ public class PreLauncherManager : MonoBehaviour
         // and LaunchPreLauncher rebuild this path from _remoteVersionEntry.fileName, so the two
         // names must match.
         var filename = Path.GetFileName(url);
-        var xPath = Path.Combine(CacheRootPath, filename);
-        Debug.Log("xPath: " + xPath);
+        var archivePath = Path.Combine(CacheRootPath, filename);
+        Debug.Log("xPath: " + archivePath);
         Debug.Log("Starting download...===Time: " + DateTime.Now.ToString());
-        await _launcherDownloader.DownloadFileTaskAsync(url, xPath);
+        await _launcherDownloader.DownloadFileTaskAsync(url, archivePath);
         Debug.Log("Download completed...===Time: " + DateTime.Now.ToString());
     }
 

@@ -65,9 +65,9 @@ public class SettingsPanel : MonoBehaviour
             // they were.
             _selectedPreferences = LauncherPreferences.GetCopy(preferences);
 
-            List<string> getLauncherAppLanguageList = LauncherUtilities.GetLauncherAppLanguageList();
+            List<string> launcherAppLanguageList = LauncherUtilities.GetLauncherAppLanguageList();
 
-            LauncherUtilities.SetLanguageDropdown(launcherApplicationLanguageDropdown, getLauncherAppLanguageList, preferences.launcherApplicationLanguage, l =>
+            LauncherUtilities.SetLanguageDropdown(launcherApplicationLanguageDropdown, launcherAppLanguageList, preferences.launcherApplicationLanguage, l =>
             {
                 _selectedPreferences.launcherApplicationLanguage = l;
                 // The launcher language is applied at once, before Confirm.

@@ -22,9 +22,9 @@ public class VersionIndex
     /// </summary>
     private int VersionComparer(string xVersion, string yVersion)
     {
-        Version y = new Version(xVersion);
-        Version x = new Version(yVersion);
-        return y.CompareTo(x);
+        Version x = new Version(xVersion);
+        Version y = new Version(yVersion);
+        return x.CompareTo(y);
     }
 
     public VersionEntry GetLatestVersion()

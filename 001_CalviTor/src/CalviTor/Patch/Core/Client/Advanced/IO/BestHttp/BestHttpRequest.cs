@@ -472,10 +472,10 @@ namespace CalviTor.Patch.Core.Client.Advanced.IO.BestHttp
             {
                 var toSave = streamedData;
                 // The newest segment stays in memory so that SetupReconn can take its tail.
-                var tmp = toSave.Last();
+                var newestSegment = toSave.Last();
                 toSave.RemoveLast();
                 streamedData = new LinkedList<Segment>();
-                streamedData.AddLast(tmp);
+                streamedData.AddLast(newestSegment);
                 // 开新线程 把 streamedData 完成后, write到 tmp里. 每次都append.
                 FlushSegments(toSave, tempFilePath);
             }
