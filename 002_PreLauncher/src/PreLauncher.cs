@@ -218,7 +218,7 @@ namespace PreLauncher {
         {
             LogLine("Checking Launcher Process tick: ");
 
-            bool newProcessCreated = false;
+            bool readyToUpdate = false;
             try
             {
                 if (_launcherProcess == null)
@@ -239,14 +239,14 @@ namespace PreLauncher {
             if (_launcherProcess == null)
             {
                 label1.Text = @"Launcher process not found. Ready to update.";
-                newProcessCreated = true;
+                readyToUpdate = true;
             }
             else
             {
                 if (_launcherProcess.HasExited)
                 {
                     label1.Text = "Launcher process exited. Ready to update.";
-                    newProcessCreated = true;
+                    readyToUpdate = true;
                 }
                 else
                 {
@@ -273,7 +273,7 @@ namespace PreLauncher {
                                 if (_launcherProcess.HasExited)
                                 {
                                     label1.Text = "Launcher process killed. Ready to update";
-                                    newProcessCreated = true;
+                                    readyToUpdate = true;
                                 }
                             }
                         }
@@ -287,7 +287,7 @@ namespace PreLauncher {
                 }
             }
 
-            if (newProcessCreated)
+            if (readyToUpdate)
             {
                 _mainTimer.Enabled = false;
                 LogLine("Launcher exited, starting update process. Ready to update ");
