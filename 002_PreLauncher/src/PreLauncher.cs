@@ -135,10 +135,10 @@ namespace PreLauncher {
 
                     // The cache folder is the archive's own folder, so the archive itself is
                     // deleted here too.
-                    var destFolder = Path.GetDirectoryName(_argArchivePath);
-                    LogLine("Cache folder: " + destFolder);
+                    var cacheFolderPath = Path.GetDirectoryName(_argArchivePath);
+                    LogLine("Cache folder: " + cacheFolderPath);
 
-                    var cacheFolder = new DirectoryInfo(destFolder);
+                    var cacheFolder = new DirectoryInfo(cacheFolderPath);
                     foreach (var file in cacheFolder.EnumerateFiles()) {
                         file.Delete();
                     }
